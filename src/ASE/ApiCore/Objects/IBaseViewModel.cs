@@ -1,0 +1,8 @@
+using ASE.Wpf.Models;
+
+namespace ASE.ApiCore.Objects
+{
+    public interface IBaseViewModel : IBaseModel
+    {
+    }
+}

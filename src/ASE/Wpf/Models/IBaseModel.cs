@@ -1,0 +1,6 @@
+namespace ASE.Wpf.Models
+{
+    public interface IBaseModel
+    {
+    }
+}
