@@ -26,14 +26,14 @@ namespace ASE.Wpf.Models
         public Dictionary<string, bool> DirtyProperties { get; protected set; }
 
         /// <summary>
-        /// This counts keys, not values; a property marked false by DirtyProperty still makes the
-        /// model dirty.
+        /// True while some property is marked dirty; a property marked false by DirtyProperty
+        /// does not count.
         /// </summary>
         public bool IsDirty
         {
             get
             {
-                return DirtyProperties?.Count > 0;
+                return DirtyProperties?.ContainsValue(true) == true;
             }
         }
 
