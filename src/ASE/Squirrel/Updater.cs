@@ -240,8 +240,8 @@ namespace ASE.Squirrel
         }
 
         /// <summary>
-        /// Installs any newer release without asking or showing messages; the callback parameter is
-        /// never invoked here.
+        /// Installs any newer release without asking or showing messages; the callback gets the
+        /// install's progress in percent.
         /// </summary>
         public async void BackgroundUpdateAsync(string url, Action<int> callback = null)
         {
@@ -267,7 +267,7 @@ namespace ASE.Squirrel
                         }
                         if (canUpdate)
                         {
-                            await mgr.UpdateApp();
+                            await mgr.UpdateApp(callback);
                         }
                     }
                 });
