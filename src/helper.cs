@@ -58,6 +58,8 @@ public static class Helper
     [Conditional("DEBUG")]
     public static void Debug(params object[] args)
     {
+        System.Diagnostics.Debug.WriteLine("[Debug]");
+        System.Diagnostics.Debug.WriteLine(VarExport(args));
     }
 
     public static void Trace(params object[] args)
@@ -72,6 +74,7 @@ public static class Helper
         //dump type
         foreach (PropertyInfo item in type.GetProperties())
         {
+            System.Diagnostics.Debug.WriteLine(string.Format("{0} => {1}", item.Name, VarExport(item.GetValue(obj))));
         }
     }
 
