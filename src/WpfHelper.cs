@@ -10,13 +10,6 @@ public static class WpfHelper
     {
         InvokeUIThread(() =>
         {
-            // Without a subject the plain overload is used, so the button and icon arguments are
-            // ignored.
-            if (string.IsNullOrWhiteSpace(subject))
-            {
-                MessageBox.Show(message);
-                return;
-            }
             MessageBox.Show(message, subject, btn, icon);
         });
     }

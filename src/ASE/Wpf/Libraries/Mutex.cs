@@ -14,6 +14,7 @@ namespace ASE.Wpf.Libraries
     {
         static System.Threading.Mutex _mutex;
         static Mutex _instance;
+        bool _ownsMutex = false;
 
 
         public struct FLASHWINFO
@@ -85,14 +86,14 @@ namespace ASE.Wpf.Libraries
         {
             // A zero timeout makes this a non-blocking test; false means another process already
             // holds the mutex.
-            if (!_mutex.WaitOne(0, false))
+            _ownsMutex = _mutex.WaitOne(0, false);
+            if (!_ownsMutex)
             {
                 Process prevProcessInstance = GetApplicationProcess();
 
                 if (prevProcessInstance != null)
                 {
-                    // The earlier copy's window is restored and flashed instead of being brought
-                    // to the front.
+                    // The earlier copy's window is restored, brought to the front and flashed.
                     WakeupWindow(prevProcessInstance.MainWindowHandle);
                 }
 
@@ -130,6 +131,7 @@ namespace ASE.Wpf.Libraries
             {
                 ShowWindowAsync(hWnd, 9 /*SW_RESTORE*/);
             }
+            SetForegroundWindow(hWnd);
 
             FLASHWINFO fInfo = new FLASHWINFO();
             // FlashWindowEx requires cbSize to be set to the struct size.
@@ -156,9 +158,10 @@ namespace ASE.Wpf.Libraries
         {
             if (_mutex != null)
             {
-                // ReleaseMutex throws if this thread does not own the mutex, for example when
-                // CheckOne returned false.
-                _mutex.ReleaseMutex();
+                // Only the instance whose CheckOne acquired the mutex releases it; ReleaseMutex
+                // throws for any other.
+                if (_ownsMutex)
+                    _mutex.ReleaseMutex();
                 _mutex.Close();
                 _mutex = null;
                 _instance = null;
