@@ -7,11 +7,6 @@ using ASE.Wpf.Models;
 
 namespace Example
 {
-    /// <summary>
-    /// A WPF program's start with the parts of the library that need no window: settings restore,
-    /// install events, the update check and a validated model. Usage: Example.exe RELEASE_FOLDER
-    /// [--squirrel-install VERSION ...]
-    /// </summary>
     class Customer : BaseModel
     {
         private string _name;
@@ -28,6 +23,11 @@ namespace Example
         }
     }
 
+    /// <summary>
+    /// A WPF program's start with the parts of the library that need no window: settings restore,
+    /// install events, the update check and a validated model. Usage: Example.exe RELEASE_FOLDER
+    /// [--squirrel-install VERSION ...]
+    /// </summary>
     static class Program
     {
         static void Main(string[] args)
