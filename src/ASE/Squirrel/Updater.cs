@@ -268,6 +268,8 @@ namespace ASE.Squirrel
                         if (canUpdate)
                         {
                             await mgr.UpdateApp(callback);
+                            // save last setting
+                            BackupSettings();
                         }
                     }
                 });
