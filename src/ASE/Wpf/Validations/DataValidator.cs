@@ -14,10 +14,10 @@ namespace ASE.Wpf.Validations
         public readonly ErrorsContainer<string> Errors;
         private readonly object _targetInstance;
 
-        public DataValidator(object targetInstance, Action<string> onErrorChaned)
+        public DataValidator(object targetInstance, Action<string> onErrorChanged)
         {
             _targetInstance = targetInstance;
-            Errors = new ErrorsContainer<string>(onErrorChaned);
+            Errors = new ErrorsContainer<string>(onErrorChanged);
         }
 
         public void ValidateProperties()

@@ -15,7 +15,7 @@ namespace ASE.Wpf.ViewModels
         /// Content counts as loaded by default, so no loading indicator appears unless a subclass
         /// sets this to false.
         /// </summary>
-        private bool _issContentLoaded = true;
+        private bool _isContentLoaded = true;
         private string _loadingHeader = "Loading...";
         #endregion Private Section
 
@@ -31,11 +31,11 @@ namespace ASE.Wpf.ViewModels
         {
             get
             {
-                return _issContentLoaded;
+                return _isContentLoaded;
             }
             set
             {
-                SetProperty(ref _issContentLoaded, value);
+                SetProperty(ref _isContentLoaded, value);
             }
         }
 
